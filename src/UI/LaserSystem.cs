@@ -129,9 +129,8 @@ namespace Scrpts.UI
         private void OnUpdateLaser(Vector3 _startPos, Vector2 direction, float _laserDistance)
         {
             var ray = new Ray(_startPos, direction);
-            // Uses the field laserDistance, not the remaining distance passed in, so without a hit
-            // the leg is drawn at full length.
-            Vector2 endPoint = ray.GetPoint(laserDistance);
+            // Without a hit the leg is drawn as far as the distance left.
+            Vector2 endPoint = ray.GetPoint(_laserDistance);
 
             // At most 100 hits are examined per leg; any beyond that are ignored.
             var hits = new RaycastHit2D[100];
