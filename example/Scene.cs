@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Scrpts.Game_Level;
 using Scrpts.UI;
 using Scrpts.UI.Drag___Drop_System;
@@ -253,7 +254,7 @@ namespace Scrpts.Example
         private static void Set(object target, string field, object value)
         {
             for (var type = target.GetType(); type != null; type = type.BaseType)
-                if (type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly) is { } info)
+                if (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is { } info)
                 {
                     info.SetValue(target, value);
                     return;

@@ -2,6 +2,7 @@
 // and hands the JSON text to System.Text.Json.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
@@ -20,7 +21,7 @@ namespace UnityEngine
             null => null,
             string or bool or Enum or int or float => JsonSerializer.SerializeToNode(value, value.GetType()),
             IList list => new JsonArray(list.Cast<object>().Select(ToNode).ToArray()),
-            _ => new JsonObject(Engine.Serialized(value.GetType()).Select(field => new System.Collections.Generic.KeyValuePair<string, JsonNode>(field.Name, ToNode(field.GetValue(value)))))
+            _ => new JsonObject(Engine.Serialized(value.GetType()).Select(field => new KeyValuePair<string, JsonNode>(field.Name, ToNode(field.GetValue(value)))))
         };
 
         /// <summary>Objects are made without running their constructors, as Unity does.</summary>
