@@ -98,6 +98,10 @@ namespace Scrpts.Tests
             scene.Drag(scene.ItemAt(scene.Place("b4")), new Vector2(210, 200));
 
             Assert.Contains("mirror Large at 3,2 angle 135", Run("level 1"));
+
+            Run("drag b1 0,0");
+            Run("drag b2 0,0");
+            Assert.Equal(1, scene.Place("0,0").childCount);
         }
 
         [Fact]

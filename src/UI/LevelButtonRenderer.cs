@@ -18,8 +18,12 @@ namespace Scrpts.UI
 
         private void Awake()
         {
-            // Subscribes without unsubscribing, so a destroyed renderer stays on the static event.
             LevelButtonSystem.OnInitRenderer += RegisterSystem;
+        }
+
+        private void OnDestroy()
+        {
+            LevelButtonSystem.OnInitRenderer -= RegisterSystem;
         }
 
         private void RegisterSystem(int index, LevelButtonSystem newSystem)

@@ -102,7 +102,8 @@ namespace Scrpts.UI.Drag___Drop_System
 
             for (int i = 0; i < panelsUI.Length; i++)
             {
-                if (Vector2.Distance(pos, panelsUI[i].transform.position) < raduis)
+                // Only empty panels are candidates, so a drop never lands on an occupied cell.
+                if (Vector2.Distance(pos, panelsUI[i].transform.position) < raduis && panelsUI[i].transform.childCount == 0)
                 {
                     validPanels.Add(panelsUI[i]);
                 }
@@ -114,8 +115,7 @@ namespace Scrpts.UI.Drag___Drop_System
 
                 foreach (var panel in validPanels)
                 {
-                    // Nearer panels replace the first candidate only if empty, but the first
-                    // candidate itself is kept even if occupied.
+                    // The nearest candidate wins.
                     if (Vector2.Distance(pos, panel.transform.position) < Vector2.Distance(pos, value.transform.position) &&
                         panel.transform.childCount == 0)
                     {
@@ -149,10 +149,11 @@ namespace Scrpts.UI.Drag___Drop_System
                 {
                     newParent = lastParent;
                 }
-
-                // Type changes even when the drop was refused, so the object takes the type of the
-                // panel it was over.
-                type = panelUIExtension.GetType();
+                else
+                {
+                    // An accepted drop gives the object the type of the panel it lands on.
+                    type = panelUIExtension.GetType();
+                }
             }
 
             _transform.SetParent(newParent);
