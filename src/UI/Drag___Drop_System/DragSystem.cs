@@ -116,8 +116,7 @@ namespace Scrpts.UI.Drag___Drop_System
                 foreach (var panel in validPanels)
                 {
                     // The nearest candidate wins.
-                    if (Vector2.Distance(pos, panel.transform.position) < Vector2.Distance(pos, value.transform.position) &&
-                        panel.transform.childCount == 0)
+                    if (Vector2.Distance(pos, panel.transform.position) < Vector2.Distance(pos, value.transform.position))
                     {
                         value = panel;
                     }
