@@ -98,7 +98,7 @@ namespace Scrpts.Game_Level
         #endregion
         
         
-        #region Updatting
+        #region Updating
 
         private void OnUpdateIndex(int index)
         {
@@ -287,8 +287,8 @@ namespace Scrpts.Game_Level
         {
             string path = GetPath();
             
-            GameLevelsData data1 = new GameLevelsData(data);
-            string json = JsonUtility.ToJson(data1);
+            GameLevelsData levelsData = new GameLevelsData(data);
+            string json = JsonUtility.ToJson(levelsData);
             System.IO.File.WriteAllText(path, json);
         }
         
@@ -296,8 +296,8 @@ namespace Scrpts.Game_Level
         {
             string path = GetPath();
             
-            GameLevelsData data1 = new GameLevelsData(data);
-            string json = JsonUtility.ToJson(data1);
+            GameLevelsData levelsData = new GameLevelsData(data);
+            string json = JsonUtility.ToJson(levelsData);
             await System.IO.File.WriteAllTextAsync(path, json);
         }
 
@@ -309,9 +309,9 @@ namespace Scrpts.Game_Level
 
             string allText = System.IO.File.ReadAllText(path);
             
-            GameLevelsData data1 = JsonUtility.FromJson<GameLevelsData>(allText);
+            GameLevelsData levelsData = JsonUtility.FromJson<GameLevelsData>(allText);
 
-            GameLevelData[] ret = data1.GetLevels();
+            GameLevelData[] ret = levelsData.GetLevels();
 
             if (ret.Length == 0) return GenerateBlankArray();
             return ret;
@@ -325,9 +325,9 @@ namespace Scrpts.Game_Level
 
             string allText = await System.IO.File.ReadAllTextAsync(path);
             
-            GameLevelsData data1 = JsonUtility.FromJson<GameLevelsData>(allText);
+            GameLevelsData levelsData = JsonUtility.FromJson<GameLevelsData>(allText);
 
-            GameLevelData[] ret = data1.GetLevels();
+            GameLevelData[] ret = levelsData.GetLevels();
 
             if (ret.Length == 0) return GenerateBlankArray();
             return ret;
@@ -337,18 +337,18 @@ namespace Scrpts.Game_Level
         {
             string allText = System.IO.File.ReadAllText(GetPath());
             
-            GameLevelsData data1 = JsonUtility.FromJson<GameLevelsData>(allText);
+            GameLevelsData levelsData = JsonUtility.FromJson<GameLevelsData>(allText);
             
-            return data1.GetLevels()[index];
+            return levelsData.GetLevels()[index];
         }
         
         private static async Task<GameLevelData> ReadLevelDataAsync(int index)
         {
             string allText = await System.IO.File.ReadAllTextAsync(GetPath());
 
-            GameLevelsData data1 = JsonUtility.FromJson<GameLevelsData>(allText);
+            GameLevelsData levelsData = JsonUtility.FromJson<GameLevelsData>(allText);
 
-            return data1.GetLevels()[index];
+            return levelsData.GetLevels()[index];
         }
 
         private static GameLevelData[] GenerateBlankArray()
@@ -368,14 +368,14 @@ namespace Scrpts.Game_Level
         
         private static string GetPath()
         {
-            string _path = Path;
+            string path = Path;
             
             #if UNITY_EDITOR
-            _path = EditorPath;
+            path = EditorPath;
             #endif
             
-            Debug.Log(_path);
-            return System.IO.Path.Combine(_path, FileName) ?? "";
+            Debug.Log(path);
+            return System.IO.Path.Combine(path, FileName) ?? "";
         }
     }
     

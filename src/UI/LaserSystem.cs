@@ -136,7 +136,7 @@ namespace Scrpts.UI
             var hits = new RaycastHit2D[100];
             var size = Physics2D.RaycastNonAlloc(ray.origin, ray.direction, hits, _laserDistance);
 
-            MirrorSystem getMirror = null;
+            MirrorSystem mirror = null;
             bool detect = false;
             RaycastHit2D hit = new RaycastHit2D();
 
@@ -156,18 +156,18 @@ namespace Scrpts.UI
                     }
                 }
 
-                if (hits[i].collider.TryGetComponent(out getMirror))
+                if (hits[i].collider.TryGetComponent(out mirror))
                 {
                     // Skips the mirror just bounced off, otherwise the reflected ray would hit it
                     // again at its origin and loop.
-                    if ((mirrors.Count > 0 && mirrors[mirrors.Count - 1] != getMirror) || mirrors.Count <= 0)
+                    if ((mirrors.Count > 0 && mirrors[mirrors.Count - 1] != mirror) || mirrors.Count <= 0)
                     {
                         hit = hits[i];
 
-                        getMirror = hit.collider.GetComponent<MirrorSystem>();
+                        mirror = hit.collider.GetComponent<MirrorSystem>();
                         // The beam ends at the mirror's centre rather than the hit point, so
                         // reflections start from the mirror middle.
-                        endPoint = getMirror.transform.position;
+                        endPoint = mirror.transform.position;
                         detect = true;
                         break;
                     }
@@ -180,13 +180,13 @@ namespace Scrpts.UI
 
             for (int i = 0; i < size; i++)
             {
-                if (hits[i].collider.TryGetComponent(out LaserSegment getSegment))
+                if (hits[i].collider.TryGetComponent(out LaserSegment segment))
                 {
                     // Segments owned by this laser are ignored so a beam never mixes with its own
                     // colour.
-                    if (getSegment.transform.parent.gameObject != this.gameObject)
+                    if (segment.transform.parent.gameObject != this.gameObject)
                     {
-                        collidedSegments.Add(getSegment);
+                        collidedSegments.Add(segment);
                     }
                 }
             }
@@ -206,15 +206,15 @@ namespace Scrpts.UI
 
             if (detect)
             {
-                OnHitMirror(getMirror);
+                OnHitMirror(mirror);
 
                 // Last two points are the leg just drawn: its start and the mirror centre.
-                Vector2 secondLastPoint = savedPoints[savedPoints.Count - 1];
-                Vector2 lastPoint = savedPoints[savedPoints.Count - 2];
+                Vector2 lastPoint = savedPoints[savedPoints.Count - 1];
+                Vector2 secondLastPoint = savedPoints[savedPoints.Count - 2];
 
                 // Example: 20 units left and a 6-unit leg leave 14 for the reflection.
-                var remainingLaseDistance = _laserDistance - Vector2.Distance(lastPoint, secondLastPoint);
-                StartCoroutine(UpdateLaserReflection(remainingLaseDistance, hit));
+                var remainingLaserDistance = _laserDistance - Vector2.Distance(secondLastPoint, lastPoint);
+                StartCoroutine(UpdateLaserReflection(remainingLaserDistance, hit));
             }
             #endregion
         }
@@ -223,14 +223,14 @@ namespace Scrpts.UI
         /// Reflects the last leg about the hit normal and casts the next leg; the recursive call
         /// runs before the yield, so it proceeds synchronously.
         /// </summary>
-        IEnumerator UpdateLaserReflection(float remainingLaseDistance, RaycastHit2D hit)
+        IEnumerator UpdateLaserReflection(float remainingLaserDistance, RaycastHit2D hit)
         {
-            Vector2 secondLastPoint = savedPoints[savedPoints.Count - 1];
-            Vector2 lastPoint = savedPoints[savedPoints.Count - 2];
+            Vector2 lastPoint = savedPoints[savedPoints.Count - 1];
+            Vector2 secondLastPoint = savedPoints[savedPoints.Count - 2];
 
             // Adjust the direction the laser goes after hitting the mirror
-            var reflectDirection = Vector2.Reflect(secondLastPoint - lastPoint, hit.normal);
-            OnUpdateLaser(secondLastPoint, reflectDirection, remainingLaseDistance);
+            var reflectDirection = Vector2.Reflect(lastPoint - secondLastPoint, hit.normal);
+            OnUpdateLaser(lastPoint, reflectDirection, remainingLaserDistance);
 
             yield return null;
         }
@@ -373,12 +373,12 @@ namespace Scrpts.UI
 
             // Expects the hierarchy laser -> item -> cell -> row, as in
             // MirrorSystem.SaveMirrorData.
-            var mirrorTransformBase = transform.parent;
-            var mirrorTransform = mirrorTransformBase.parent;
+            var itemTransform = transform.parent;
+            var cellTransform = itemTransform.parent;
 
-            var positionBase = new Vector2Int(mirrorTransform.GetSiblingIndex(), mirrorTransform.parent.GetSiblingIndex());
-            var position = mirrorTransformBase.position;
-            var rotation = mirrorTransformBase.rotation.eulerAngles;
+            var positionBase = new Vector2Int(cellTransform.GetSiblingIndex(), cellTransform.parent.GetSiblingIndex());
+            var position = itemTransform.position;
+            var rotation = itemTransform.rotation.eulerAngles;
             var color = lineRenderer.material.color;
             SaveData?.Invoke(positionBase, position, rotation, color);
 

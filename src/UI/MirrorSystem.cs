@@ -74,13 +74,13 @@ namespace Scrpts.UI
                 return;
             }
 
-            var mirrorTransformBase = transform.parent;
-            var mirrorTransform = mirrorTransformBase.parent;
+            var itemTransform = transform.parent;
+            var cellTransform = itemTransform.parent;
 
             // Cell x is the cell's sibling index in its row, y the row's index in its parent.
-            var positionBase = new Vector2Int(mirrorTransform.GetSiblingIndex(), mirrorTransform.parent.GetSiblingIndex());
-            var position = mirrorTransformBase.position;
-            var rotation = mirrorTransformBase.rotation.eulerAngles;
+            var positionBase = new Vector2Int(cellTransform.GetSiblingIndex(), cellTransform.parent.GetSiblingIndex());
+            var position = itemTransform.position;
+            var rotation = itemTransform.rotation.eulerAngles;
             var type = MirrorType;
             SaveData?.Invoke(positionBase, position, rotation, type);
 

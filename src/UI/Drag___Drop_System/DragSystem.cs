@@ -96,14 +96,14 @@ namespace Scrpts.UI.Drag___Drop_System
             var width = _rectTransform.rect.size.x;
 
             // Radius is the square's diagonal: a width of 100 gives about 141.
-            var raduis = Mathf.Sqrt(Mathf.Pow(width, 2) + Mathf.Pow(width, 2));
+            var radius = Mathf.Sqrt(Mathf.Pow(width, 2) + Mathf.Pow(width, 2));
 
             var validPanels = new System.Collections.Generic.List<PanelUIExtension>();
 
             for (int i = 0; i < panelsUI.Length; i++)
             {
                 // Only empty panels are candidates, so a drop never lands on an occupied cell.
-                if (Vector2.Distance(pos, panelsUI[i].transform.position) < raduis && panelsUI[i].transform.childCount == 0)
+                if (Vector2.Distance(pos, panelsUI[i].transform.position) < radius && panelsUI[i].transform.childCount == 0)
                 {
                     validPanels.Add(panelsUI[i]);
                 }
@@ -111,21 +111,21 @@ namespace Scrpts.UI.Drag___Drop_System
 
             if (validPanels.Count > 0)
             {
-                var value = validPanels[0];
+                var nearestPanel = validPanels[0];
 
                 foreach (var panel in validPanels)
                 {
                     // The nearest candidate wins.
-                    if (Vector2.Distance(pos, panel.transform.position) < Vector2.Distance(pos, value.transform.position))
+                    if (Vector2.Distance(pos, panel.transform.position) < Vector2.Distance(pos, nearestPanel.transform.position))
                     {
-                        value = panel;
+                        nearestPanel = panel;
                     }
                 }
 
-                TargetPanel = value.transform;
+                TargetPanel = nearestPanel.transform;
                 // Only reports the panel's type when the object may be dropped there; otherwise
                 // None, which makes the object count as off the grid.
-                ActuallyRowType = value.CanDropObject(type) ? value.GetType() : PanelUIExtension.Type.None;
+                ActuallyRowType = nearestPanel.CanDropObject(type) ? nearestPanel.GetType() : PanelUIExtension.Type.None;
             }
             else
             {
