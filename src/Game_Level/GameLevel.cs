@@ -148,7 +148,7 @@ namespace Scrpts.Game_Level
                     {
                         case ObjectType.Laser:
                             LaserData laser = cellData.LaserObject;
-                            Debug.Log($"Load New Data [Laser], [{laser.Position}, {laser.WorldPosition}, {laser.Rotation}, {laser.LaserColor.ToString()}]");
+                            Debug.Log($"Load New Data [Laser], [{laser.Position}, {laser.WorldPosition}, {laser.Rotation}, {laser.LaserColor}]");
                             LaserPrefab prefab = Prefabs.LaserPrefabs.FirstOrDefault(laserPrefab => laserPrefab.LaserColor == laser.LaserColor);
                             if (prefab == null)
                             {
@@ -160,7 +160,7 @@ namespace Scrpts.Game_Level
                             break;
                         case ObjectType.Mirror:
                             MirrorData mirror = cellData.MirrorObject;
-                            Debug.Log($"Load New Data [Mirror], [{mirror.Position}, {mirror.WorldPosition}, {mirror.Rotation}, {mirror.MirrorType.ToString()}]");
+                            Debug.Log($"Load New Data [Mirror], [{mirror.Position}, {mirror.WorldPosition}, {mirror.Rotation}, {mirror.MirrorType}]");
                             MirrorPrefab prefab2 = Prefabs.MirrorPrefabs.FirstOrDefault(mirrorPrefab => mirrorPrefab.MirrorType == mirror.MirrorType);
                             if (prefab2 == null)
                             {
@@ -202,7 +202,7 @@ namespace Scrpts.Game_Level
         
         private void ClearAt(Vector2Int Position)
         {
-            Debug.Log($"{Position.ToString()} Sync Object Position (Remove Data)");
+            Debug.Log($"{Position} Sync Object Position (Remove Data)");
             CellData target = GameLevelDatas[GameLevelIndex].Rows[Position.y].Cells[Position.x];
             target.ObjectType = ObjectType.None;
             target.MirrorObject = null;
@@ -211,7 +211,7 @@ namespace Scrpts.Game_Level
         
         private void UpdateLaserData(Vector2Int Position, Vector3 WorldPosition, Vector3 Rotation, Color LaserColor)
         {
-            Debug.Log($"{Position.ToString()} Sync Laser Position");
+            Debug.Log($"{Position} Sync Laser Position");
             CellData target = GameLevelDatas[GameLevelIndex].Rows[Position.y].Cells[Position.x];
             target.ObjectType = ObjectType.Laser;
             LaserData laser = new LaserData()
@@ -227,7 +227,7 @@ namespace Scrpts.Game_Level
         
         private void UpdateMirrorData(Vector2Int Position, Vector3 WorldPosition, Vector3 Rotation, MirrorType MirrorType)
         {
-            Debug.Log($"{Position.ToString()} Sync Mirror Position");
+            Debug.Log($"{Position} Sync Mirror Position");
             CellData target = GameLevelDatas[GameLevelIndex].Rows[Position.y].Cells[Position.x];
             target.ObjectType = ObjectType.Mirror;
             
@@ -375,7 +375,7 @@ namespace Scrpts.Game_Level
             #endif
             
             Debug.Log(path);
-            return System.IO.Path.Combine(path, FileName) ?? "";
+            return System.IO.Path.Combine(path, FileName);
         }
     }
     

@@ -164,7 +164,6 @@ namespace Scrpts.UI
                     {
                         hit = hits[i];
 
-                        mirror = hit.collider.GetComponent<MirrorSystem>();
                         // The beam ends at the mirror's centre rather than the hit point, so
                         // reflections start from the mirror middle.
                         endPoint = mirror.transform.position;
@@ -394,9 +393,7 @@ namespace Scrpts.UI
                 return;
             }
 
-            var positionBase = LastPosition;
-
-            RemoveData?.Invoke(positionBase);
+            RemoveData?.Invoke(LastPosition);
         }
     }
 }

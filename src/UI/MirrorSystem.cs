@@ -81,8 +81,7 @@ namespace Scrpts.UI
             var positionBase = new Vector2Int(cellTransform.GetSiblingIndex(), cellTransform.parent.GetSiblingIndex());
             var position = itemTransform.position;
             var rotation = itemTransform.rotation.eulerAngles;
-            var type = MirrorType;
-            SaveData?.Invoke(positionBase, position, rotation, type);
+            SaveData?.Invoke(positionBase, position, rotation, MirrorType);
 
             LastPosition = positionBase;
         }
@@ -96,9 +95,7 @@ namespace Scrpts.UI
 
             // Uses the cell saved at the last drop because the mirror has already been reparented
             // to the canvas by now.
-            var positionBase = LastPosition;
-
-            RemoveData?.Invoke(positionBase);
+            RemoveData?.Invoke(LastPosition);
         }
     }
 }

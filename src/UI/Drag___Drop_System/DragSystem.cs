@@ -92,7 +92,7 @@ namespace Scrpts.UI.Drag___Drop_System
                 _transform.position = mousePosition;
             }
 
-            var pos = _rectTransform.transform.position;
+            var pos = _rectTransform.position;
             var width = _rectTransform.rect.size.x;
 
             // Radius is the square's diagonal: a width of 100 gives about 141.
@@ -246,10 +246,9 @@ namespace Scrpts.UI.Drag___Drop_System
 
         protected Vector2 GetActuallyPosition()
         {
-            var pos = (Vector3)lastCachedPosition;
             // Cached position is in screen pixels for a screen-space canvas, so it is converted to
             // world space here.
-            return Camera.main.ScreenToWorldPoint(pos);
+            return Camera.main.ScreenToWorldPoint(lastCachedPosition);
         }
     }
 }
