@@ -8,7 +8,7 @@ using static Scrpts.Game_Level.GameLevelData;
 
 namespace Scrpts.Tests
 {
-    /// <summary>Each job through the example's scene, as a player types it.</summary>
+    /// <summary>What a player does, typed into the example's scene.</summary>
     public class SceneTests : IDisposable
     {
         private readonly string folder = Directory.CreateTempSubdirectory().FullName;
